@@ -499,6 +499,12 @@ namespace Practica
 		}
 		#endregion
 
+		[STAThread]
+		static void Main() 
+		{
+			Application.Run(new FormCodificar());
+		}
+
 		private void buttonFinger_Click(object sender, System.EventArgs e)
 		{
 			bool flag = false;
