@@ -612,9 +612,9 @@ namespace Practica
 					// The helper is started and not waited for. Step 1 reads its output files, so
 					// GO must only be pressed again once the helper has written them. contador
 					// gives each run its own file names.
-					MinExe = Application.StartupPath.ToString() + "\\Minucias\\Minucias";
-					MinSalImg = Application.StartupPath.ToString() + "\\Minucias\\salida" + contador.ToString() + ".bmp";
-					MinSalTex = Application.StartupPath.ToString() + "\\Minucias\\salida" + contador.ToString() + ".txt";
+					MinExe = Path.Combine(Application.StartupPath.ToString(), "Minucias", "Minucias.exe");
+					MinSalImg = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".bmp");
+					MinSalTex = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".txt");
 
 					System.Diagnostics.Process.Start (MinExe, "\"" + textFinger.Text + "\" \"" + MinSalImg + "\" \"" + MinSalTex + "\"");
 
