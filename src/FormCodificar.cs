@@ -684,6 +684,7 @@ namespace Practica
 							{
 								MessageBox.Show(this, "Error al calcular los pixeles donde se insertará la marca de agua. Indique, al menos, un nuevo valor para la clave secreta");
 								CambiaVisibilidadVariables(true);
+								break;
 							}
 							RedondeaPixeles(Color.Blue, picture2, bAux, tPuntos, m);
 							paso++;
@@ -1078,20 +1079,20 @@ namespace Practica
 		}
 
 		/// <summary>
-		/// 0, 1, 2 and 3 all return true, because the loop body never runs for them.
+		/// For 0 to 3 the loop body never runs: of those, only 2 and 3 are prime.
 		/// </summary>
 		private bool esPrimo(int n)
 		{
 			for (int i=2; i<=n/2; ++i)
 				if(n%i==0)
 					return false;
-			return true;
+			return n > 1;
 		}
 
 		private int GeneraPrimo()
 		{
 			System.Random r = new Random();
-			// The value is drawn from 1 to 99, so 1 can be returned as a "prime".
+			// The value is drawn from 1 to 99 until it is prime.
 			int x = (int) Math.Floor((double) r.Next(1,100));
 			while (!esPrimo(x))
 				x = (int) Math.Floor((double) r.Next(1,100));
