@@ -26,10 +26,11 @@ namespace Practica
 					gris[i, j] = (c.R + c.G + c.B) / 3;
 					suma += gris[i, j];
 				}
+			long umbral = suma / (alto * ancho);
 			bool[,] cresta = new bool[alto, ancho];
 			for (int i = 1; i < alto - 1; i++)
 				for (int j = 1; j < ancho - 1; j++)
-					cresta[i, j] = gris[i, j] < suma / (alto * ancho);
+					cresta[i, j] = gris[i, j] < umbral;
 			Adelgaza(cresta, alto, ancho);
 
 			Bitmap salida = new Bitmap(ancho, alto);
