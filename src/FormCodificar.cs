@@ -971,15 +971,15 @@ namespace Practica
 		private bool GenerarVariablesPuntos()
 		{
 			// m starts at the interior pixel count minus one and is lowered until it is not
-			// divisible by c, p or 4. This keeps m+1 no larger than the number of interior
-			// positions.
+			// divisible by c, p (when above 1, which divides every m) or 4. This keeps m+1 no
+			// larger than the number of interior positions.
 			m = (bFinger.Width-4)*(bFinger.Height-4) - 1;
 			System.Random r = new Random();
 			c = GeneraPrimo();
 			bool flag = true;
 			while (flag)
 			{
-				if (m % c == 0 || m % p == 0 || m % 4 == 0)
+				if (m % c == 0 || (p > 1 && m % p == 0) || m % 4 == 0)
 					m--;
 				else
 					flag = false;
@@ -993,7 +993,7 @@ namespace Practica
 				flag = true;
 				while (flag)
 				{
-					if (m % c == 0 || m % p == 0 || m % 4 == 0)
+					if (m % c == 0 || (p > 1 && m % p == 0) || m % 4 == 0)
 						m--;
 					else
 						flag = false;

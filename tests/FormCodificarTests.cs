@@ -220,17 +220,19 @@ namespace Practica.Tests
 			Assert.Equal(3, Campo<int>("paso"));
 		}
 
-		[Fact]
-		public void Paso3ConSoloLaClaveGeneraLasVariablesYSenalaLosCandidatosEnAzul()
+		[Theory]
+		[InlineData(1234)]
+		[InlineData(1)]
+		public void Paso3ConSoloLaClaveGeneraLasVariablesYSenalaLosCandidatosEnAzul(int p)
 		{
-			HastaPaso3("1234", "", "", "");
+			HastaPaso3(p.ToString(), "", "", "");
 
 			int a = Campo<int>("a"), c = Campo<int>("c"), m = Campo<int>("m");
 			Assert.Equal(new[] { a.ToString(), c.ToString(), m.ToString() }, new[] { Texto("textA").Text, Texto("textC").Text, Texto("textM").Text });
 			Assert.True((bool) Llama("ValidaAux"));
 			Assert.False(Texto("textP").Enabled || Texto("textA").Enabled || Texto("textC").Enabled || Texto("textM").Enabled);
 			int[][] puntos = Campo<int[][]>("tPuntos");
-			int t1 = (a * 1234 + c) % (m + 1);
+			int t1 = (a * p + c) % (m + 1);
 			Assert.Equal(new[] { t1 / 96 + 2, t1 % 96 + 2 }, puntos[1]);
 			Bitmap candidatos = (Bitmap) Campo<PictureBox>("picture2").Image;
 			for (int k = 0; k < m; k++)
