@@ -906,7 +906,8 @@ namespace Practica
 			if (textM.Text != "")
 				cont++;
 			// The result is 0 when no variables are given, 1 when only some are given, 3 when all
-			// are given and valid, and -1 when all are given but invalid.
+			// are given and valid, and -1 when all are given but invalid. A value that is not a
+			// number reads as 0, which ValidaAux refuses.
 			if (cont == 0)
 				return 0;
 			else
@@ -914,9 +915,9 @@ namespace Practica
 					return 1;
 				else
 				{
-					a = Convert.ToInt32(textA.Text);
-					c = Convert.ToInt32(textC.Text);
-					m = Convert.ToInt32(textM.Text);
+					int.TryParse(textA.Text, out a);
+					int.TryParse(textC.Text, out c);
+					int.TryParse(textM.Text, out m);
 					if (ValidaAux())
 					{
 						CambiaVisibilidadVariables(false);
@@ -1257,7 +1258,8 @@ namespace Practica
 
 		private bool validaP()
 		{
-			p = Convert.ToInt32(textP.Text);
+			// A key that is not a number reads as 0, and is refused.
+			int.TryParse(textP.Text, out p);
 			// The key must lie in 1 .. (W-4)(H-4)-2, so that it is a valid seed below the initial
 			// m.
 			if(p < (bFinger.Width-4)*(bFinger.Height-4) - 1 && p > 0)

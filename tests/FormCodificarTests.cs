@@ -357,6 +357,7 @@ namespace Practica.Tests
 		[InlineData("1", true)]
 		[InlineData("9214", true)]
 		[InlineData("9215", false)]
+		[InlineData("x", false)]
 		public void LaClaveVaDeUnoAlTamanoInteriorMenosDos(string p, bool valida)
 		{
 			CargaHuella(Huella());
@@ -372,6 +373,7 @@ namespace Practica.Tests
 		[InlineData("7", "5", "3", "9002", -1)]      // the prime key divides m, but not a-1
 		[InlineData("1234", "6", "3", "9004", -1)]   // 4 divides m, but not a-1
 		[InlineData("1234", "9002", "3", "9001", -1)] // a not below m
+		[InlineData("1234", "5", "x", "9001", -1)]
 		public void LasVariablesSeDanTodasYValidasONinguna(string p, string a, string c, string m, int resultado)
 		{
 			CargaHuella(Huella());
