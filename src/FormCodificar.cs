@@ -54,6 +54,7 @@ namespace Practica
 		private int B, a, c, m, p;
 		private int[][] tPuntos, tPuntosS;
 		private String MinExe, MinSalTex, MinSalImg;
+		private System.Diagnostics.Process procesoMinucias;
 		private int numMinucias; 
 
 		public FormCodificar()
@@ -609,14 +610,13 @@ namespace Practica
 						buttonWater.Focus();
 						break;
 					}
-					// The helper is started and not waited for. Step 1 reads its output files, so
-					// GO must only be pressed again once the helper has written them. contador
-					// gives each run its own file names.
+					// The helper is started and not waited for here: step 1 waits for it before
+					// reading its output files. contador gives each run its own file names.
 					MinExe = Path.Combine(Application.StartupPath.ToString(), "Minucias", "Minucias.exe");
 					MinSalImg = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".bmp");
 					MinSalTex = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".txt");
 
-					System.Diagnostics.Process.Start (MinExe, "\"" + textFinger.Text + "\" \"" + MinSalImg + "\" \"" + MinSalTex + "\"");
+					procesoMinucias = System.Diagnostics.Process.Start (MinExe, "\"" + textFinger.Text + "\" \"" + MinSalImg + "\" \"" + MinSalTex + "\"");
 
 					paso++;
 					contador++;
@@ -625,7 +625,8 @@ namespace Practica
 				}
 				case 1:
 				{
-					// Opening these files throws if the helper has not finished or has failed.
+					// Opening these files throws if the helper has failed.
+					procesoMinucias.WaitForExit();
 					bMinucias = new Bitmap (MinSalImg);
 					picture1.Image = bMinucias;
 					picture1.Visible = true;	

@@ -6,7 +6,6 @@ namespace Practica.Tests
 	using System.IO;
 	using System.Linq;
 	using System.Reflection;
-	using System.Threading;
 	using System.Windows.Forms;
 	using Xunit;
 
@@ -200,8 +199,6 @@ namespace Practica.Tests
 			File.Delete(texto);
 			GO();
 			Assert.True(Campo<Button>("buttonSTOP").Enabled);
-			for (int espera = 0; !File.Exists(texto) && espera < 600; espera++)
-				Thread.Sleep(100);
 			GO();
 			GO();
 
