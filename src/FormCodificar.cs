@@ -1224,16 +1224,11 @@ namespace Practica
 				// is sized to the pixel count as an upper bound, and numMinucias holds how many
 				// entries are actually filled.
 				minucias[numMinucias][1] = Convert.ToInt32(tMin.Substring(0, tMin.IndexOf(" ")));
-				if (tMin.Length > 6)
-					minucias[numMinucias][0] = Convert.ToInt32(tMin.Substring(tMin.IndexOf(" "), tMin.Length-3));
-				else
-					if (tMin.IndexOf(" ") == 3)
-						minucias[numMinucias][0] = Convert.ToInt32(tMin.Substring(tMin.IndexOf(" "), tMin.Length-3));
-					else
-						minucias[numMinucias][0] = Convert.ToInt32(tMin.Substring( tMin.IndexOf(" "), tMin.Length-2));
+				minucias[numMinucias][0] = Convert.ToInt32(tMin.Substring(tMin.IndexOf(" ")));
 				tMin = fichero.ReadLine();					
 				numMinucias ++;
 			}
+			fichero.Close();
 			return minucias;
 		}
 
