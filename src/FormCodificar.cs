@@ -652,7 +652,7 @@ namespace Practica
 					{
 						if (!validaP())
 						{
-							MessageBox.Show(this, "El valor de la clave secreta debe mayor que cero y menor que el tamaño de la huella digital seleccionada. Este valor es de: " + m.ToString());
+							MessageBox.Show(this, "El valor de la clave secreta debe mayor que cero y menor que el tamaño de la huella digital seleccionada. Este valor es de: " + ((bFinger.Width-4)*(bFinger.Height-4) - 1).ToString());
 							textP.Focus();
 						}		
 						else
