@@ -703,7 +703,13 @@ namespace Practica
 					}
 					else
 					{
-						RedondeaPixeles(Color.Green, picture3, bFinger, tPuntos, bWater.Height*bWater.Width);
+						// MeteMarca skips the removed candidates, so n reaches past them to the last
+						// pixel that it changes.
+						int n = bWater.Height*bWater.Width;
+						for (int k = 0; k < n; k++)
+							if (tPuntos[k][0] == -1)
+								n++;
+						RedondeaPixeles(Color.Green, picture3, bFinger, tPuntos, n);
 						picture3.Visible = true;
 						paso++;
 					}
@@ -1235,7 +1241,7 @@ namespace Practica
 		private void RedondeaPixeles(Color c, PictureBox p, Bitmap b, int[][] t, int tam)
 		{
 			// Drawing goes onto a copy, which bAux then holds. Step 3 passes bAux so that the blue
-			// candidates are drawn over the red minutiae. The marker touches neighbours at ±1, so
+			// candidates are drawn over the red minutiae. The 3x3 marker touches neighbours at ±1, so
 			// points must be at least one pixel from the edge.
 			bAux = new Bitmap(b);
 			for (int k = 0; k < tam;k++)
@@ -1247,6 +1253,9 @@ namespace Practica
 					bAux.SetPixel(t[k][1], t[k][0]-1, c);
 					bAux.SetPixel(t[k][1]+1, t[k][0]-1, c);
 					bAux.SetPixel(t[k][1], t[k][0], c);
+					bAux.SetPixel(t[k][1], t[k][0]+1, c);
+					bAux.SetPixel(t[k][1]+1, t[k][0], c);
+					bAux.SetPixel(t[k][1]+1, t[k][0]+1, c);
 				}
 			p.Image = bAux;
 
