@@ -511,7 +511,7 @@ namespace Practica
 			bool flag = false;
 			if (dialogoAbrirImagen.ShowDialog(this) == DialogResult.OK)
 			{
-				textFinger.Text = dialogoAbrirImagen.FileName.Clone().ToString(); 
+				textFinger.Text = dialogoAbrirImagen.FileName; 
 				while (textFinger.Text == "" && !flag)
 				{
 					MessageBox.Show ("No ha elegido ningun fichero. Por favor seleccione uno");
@@ -525,7 +525,7 @@ namespace Practica
 					textC.Text = "";
 					textA.Text = "";
 					textM.Text = "";
-					textFinger.Text = dialogoAbrirImagen.FileName.Clone().ToString(); 
+					textFinger.Text = dialogoAbrirImagen.FileName; 
 
 					bFinger = new Bitmap (textFinger.Text);
 					pictureFinger.Image= bFinger;
@@ -541,7 +541,7 @@ namespace Practica
 			bool flag = false;
 			if (dialogoAbrirImagen.ShowDialog(this) == DialogResult.OK)
 			{		
-				textWater.Text = dialogoAbrirImagen.FileName.Clone().ToString(); 
+				textWater.Text = dialogoAbrirImagen.FileName; 
 				while (textWater.Text == "" && !flag)
 				{
 					MessageBox.Show ("No ha elegido ningun fichero. Por favor seleccione uno");
@@ -563,7 +563,7 @@ namespace Practica
 						buttonGO.Enabled = true;
 						CambiaVisibilidadVariables(true);
 					}
-					textWater.Text = dialogoAbrirImagen.FileName.Clone().ToString(); 
+					textWater.Text = dialogoAbrirImagen.FileName; 
 					bWater = new Bitmap (textWater.Text);
 					pictureWater.Image= bWater;
 					tWater = PasaTablaWater();
@@ -578,7 +578,7 @@ namespace Practica
 			bool flag = false;
 			if (dialogoGuardarImagen.ShowDialog(this) == DialogResult.OK)
 			{		
-				textFW.Text = dialogoAbrirImagen.FileName.Clone().ToString(); 
+				textFW.Text = dialogoAbrirImagen.FileName; 
 				while (textFW.Text == "" && !flag)
 				{
 					MessageBox.Show ("Por favor seleccione un fichero donde desea guardar la imagen");
@@ -586,7 +586,7 @@ namespace Practica
 				}
 				if (!flag)
 				{
-					textFW.Text = dialogoGuardarImagen.FileName.Clone().ToString(); 
+					textFW.Text = dialogoGuardarImagen.FileName; 
 					bFW.Save(textFW.Text);
 				}					
 			}
@@ -612,9 +612,9 @@ namespace Practica
 					}
 					// The helper is started and not waited for here: step 1 waits for it before
 					// reading its output files. contador gives each run its own file names.
-					MinExe = Path.Combine(Application.StartupPath.ToString(), "Minucias", "Minucias.exe");
-					MinSalImg = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".bmp");
-					MinSalTex = Path.Combine(Application.StartupPath.ToString(), "Minucias", "salida" + contador.ToString() + ".txt");
+					MinExe = Path.Combine(Application.StartupPath, "Minucias", "Minucias.exe");
+					MinSalImg = Path.Combine(Application.StartupPath, "Minucias", "salida" + contador.ToString() + ".bmp");
+					MinSalTex = Path.Combine(Application.StartupPath, "Minucias", "salida" + contador.ToString() + ".txt");
 
 					procesoMinucias = System.Diagnostics.Process.Start (MinExe, "\"" + textFinger.Text + "\" \"" + MinSalImg + "\" \"" + MinSalTex + "\"");
 
