@@ -1011,9 +1011,9 @@ namespace Practica
 				return false;
 			else
 			{
-				a = (int) Math.Floor((double) r.Next(1, 100));
+				a = r.Next(1, 100);
 				while (a > m)
-					a = (int) Math.Floor((double) r.Next(1, 100));
+					a = r.Next(1, 100);
 				textM.Text = m.ToString();
 				textA.Text = a.ToString();
 				textC.Text = c.ToString();
@@ -1051,8 +1051,8 @@ namespace Practica
 				// point keeps its four neighbours for MeteMarca and the 3x3 marker in
 				// RedondeaPixeles. For example, with width 100 the value 250 becomes row 250/96+2
 				// = 4 and column 250%96+2 = 60.
-				tCoord[i][0] = (int) Math.Floor ((double)(t[i] / (bFinger.Width - 4))) + 2;
-				tCoord[i][1] = (int) (t[i] % (bFinger.Width - 4)) + 2;
+				tCoord[i][0] = t[i] / (bFinger.Width - 4) + 2;
+				tCoord[i][1] = t[i] % (bFinger.Width - 4) + 2;
 			}
 			return tCoord;
 		}
@@ -1101,9 +1101,9 @@ namespace Practica
 		{
 			System.Random r = new Random();
 			// The value is drawn from 1 to 99 until it is prime.
-			int x = (int) Math.Floor((double) r.Next(1,100));
+			int x = r.Next(1,100);
 			while (!esPrimo(x))
-				x = (int) Math.Floor((double) r.Next(1,100));
+				x = r.Next(1,100);
 			return x;
 		}
 
