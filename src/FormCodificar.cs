@@ -721,9 +721,8 @@ namespace Practica
 
 					if (!MeteMarca())
 					{
-						int d = 50;
 						MessageBox.Show(this, "El nivel de empotramiento para esta imagen es demasiado alto. Por favor, indique otros valores para las variables");
-						textQ.Text = d.ToString();
+						textQ.Text = "50";
 						// The process falls back to step 2 so that the minutiae are redrawn and
 						// new variables can be entered before trying again.
 						paso = 2;
