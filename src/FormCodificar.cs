@@ -1061,8 +1061,7 @@ namespace Practica
 			int cont = 0;
 			for (int i = 0; i < m; i++)
 			{
-				// Any candidate that lands exactly on a minutia is flagged by setting its row to
-				// -1. There must still be at least one candidate left for each watermark pixel.
+				// Any candidate that lands exactly on a minutia is flagged by setting its row to -1.
 				if (BuscaEnPuntosS(tPuntos[i][0], tPuntos[i][1]) == true)
 				{
 					tPuntos[i][0] = -1;
